@@ -51,7 +51,7 @@ public class AudioController : MonoBehaviour
         }
 
         // Начальные громкости
-        musicSource.volume = 0f;
+        musicSource.volume = 1f;
         sfxSource.volume = sfxVolume;
     }
 

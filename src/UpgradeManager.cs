@@ -253,6 +253,7 @@ public class UpgradeManager : MonoBehaviour
 
     private void InitializeUpgrades()
     {
+        LoadUpgrades();
         // Пересчитываем текущие значения на основе уровней
         RecalculateAllStats();
     }
