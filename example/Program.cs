@@ -123,18 +123,20 @@ public static class Program
     /// <summary>Prints the screen as text.</summary>
     private static void Show(TextWriter output)
     {
-        output.WriteLine($"--- scene {SceneManager.GetActiveScene().name}, time {Time.time:F2} s, time scale {Time.timeScale:F2}");
+        Camera camera = Camera.main;
+        output.WriteLine($"--- scene {SceneManager.GetActiveScene().name}, time {Time.time:F2} s, time scale {Time.timeScale:F2}" +
+                         (camera != null ? $", camera at {camera.transform.position}" : ""));
         VirusController virus = Object.FindObjectOfType<VirusController>();
         if (virus != null)
         {
             output.WriteLine($"player at {virus.transform.position}, health {virus.CurrentHealth}/{virus.MaxHealth}");
         }
-        int alive = 0;
+        string alive = "";
         foreach (EnemyController enemy in Object.FindObjectsOfType<EnemyController>())
         {
-            if (enemy.IsAlive) alive++;
+            if (enemy.IsAlive) alive += " " + enemy.transform.position;
         }
-        output.WriteLine($"enemies alive: {alive}");
+        output.WriteLine($"enemies alive:{(alive.Length > 0 ? alive : " none")}");
         foreach (TMP_Text text in Object.FindObjectsOfType<TMP_Text>())
         {
             if (text.text.Trim().Length > 0) output.WriteLine($"text {text.name}: {text.text.Trim().Replace("\n", " | ")}");
