@@ -186,6 +186,7 @@ public class DNAPickupAnimated : MonoBehaviour
     {
         if (playerTransform == null) return;
         
+        Vector3 positionBefore = transform.position;
         Vector3 direction = (playerTransform.position - transform.position).normalized;
         transform.position += direction * attractionSpeed * Time.deltaTime;
         
@@ -202,6 +203,9 @@ public class DNAPickupAnimated : MonoBehaviour
             Vector3 wobbleDirection = Vector3.Cross(direction, Vector3.forward).normalized;
             transform.position += wobbleDirection * Mathf.Sin(Time.time * 10f) * 0.5f * Time.deltaTime;
         }
+        
+        // FloatAnimation places the pickup around startPosition every frame, so the pull moves it too.
+        startPosition += transform.position - positionBefore;
     }
 
     private void OnTriggerEnter2D(Collider2D other)
