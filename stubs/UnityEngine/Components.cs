@@ -44,10 +44,11 @@ namespace UnityEngine
 
     public class Collision2D
     {
-        internal Collision2D(Collider2D other) { collider = other; }
+        private readonly Collider2D other;
 
-        public Collider2D collider { get; }
-        public GameObject gameObject => collider.gameObject;
+        internal Collision2D(Collider2D other) { this.other = other; }
+
+        public GameObject gameObject => other.gameObject;
     }
 
     public class Collider : Component { }
@@ -111,25 +112,16 @@ namespace UnityEngine
     {
         private Color[] pixels;
 
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-            pixels = new Color[width * height];
-        }
+        public Texture2D(int width, int height) { pixels = new Color[width * height]; }
 
-        public int width { get; }
-        public int height { get; }
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
         public void Apply() { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, name = texture.name };
+            new Sprite { name = texture.name };
     }
 
     public class Light : Behaviour
@@ -160,8 +152,9 @@ namespace UnityEngine
         internal MinMaxCurve rate;
         internal MinMaxGradient startColor;
 
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
+        internal bool playing;
+
+        public void Play() => playing = true;
         public EmissionModule emission => new EmissionModule(this);
         public MainModule main => new MainModule(this);
 
@@ -216,7 +209,7 @@ namespace UnityEngine
             new AudioClip { name = name, length = (float)lengthSamples / frequency };
     }
 
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { Logarithmic, Linear }
 
     public class AudioSource : Behaviour
     {

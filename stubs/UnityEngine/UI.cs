@@ -49,7 +49,7 @@ namespace UnityEngine.EventSystems
 {
     public class BaseEventData { }
     public class PointerEventData : BaseEventData { }
-    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick }
+    public enum EventTriggerType { PointerEnter, PointerExit, PointerClick }
 
     public interface IPointerEnterHandler
     {
@@ -117,7 +117,7 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { TopLeft, Center }
+    public enum TextAlignmentOptions { Center }
     public enum FontStyles { Normal, Bold }
 
     public abstract class TMP_Text : UnityEngine.UI.Graphic
