@@ -324,10 +324,7 @@ public class JobTests
     public void IndicatorPointsAtAFarLoneEnemyAndSetupBuildsArrows()
     {
         Start();
-        EnemyController enemy = WaitForEnemy();
-        enemy.transform.position = new Vector3(0f, 8f, 0f);
-        enemy.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
-        Host.Set(enemy, "swimForce", 0f);
+        EnemyController enemy = Park(WaitForEnemy(), new Vector3(0f, 8f, 0f));
         Host.Run(0.5f);
         GameObject arrow = Host.Find("Arrow");
         Assert.NotNull(arrow);

@@ -46,4 +46,13 @@ internal static class Play
     }
 
     public static void Kill(EnemyController enemy) => enemy.TakeDamage(1000f, Vector2.zero, 0f);
+
+    /// <summary>Stops an enemy's swimming and puts it at the position.</summary>
+    public static EnemyController Park(EnemyController enemy, Vector3 position)
+    {
+        enemy.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+        Host.Set(enemy, "swimForce", 0f);
+        enemy.transform.position = position;
+        return enemy;
+    }
 }

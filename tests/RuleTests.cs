@@ -143,10 +143,7 @@ public class RuleTests
     public void EnemyBulletsPassThroughEnemiesAndEndOnAnythingElse()
     {
         Start();
-        EnemyController enemy = WaitForEnemy();
-        enemy.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
-        Host.Set(enemy, "swimForce", 0f);
-        enemy.transform.position = new Vector3(0f, -5f, 0f);
+        EnemyController enemy = Park(WaitForEnemy(), new Vector3(0f, -5f, 0f));
         for (int i = 0; i < 300 && Find<EnemyBullet>() == null; i++) Host.Step();
 
         EnemyBullet through = Object.Instantiate(Find<EnemyBullet>(), enemy.transform.position, Quaternion.identity);
@@ -165,10 +162,7 @@ public class RuleTests
     public void TheIndicatorHidesForACloseEnemyOrTooManyAlive()
     {
         Start();
-        EnemyController enemy = WaitForEnemy();
-        enemy.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
-        Host.Set(enemy, "swimForce", 0f);
-        enemy.transform.position = new Vector3(0f, 8f, 0f);
+        EnemyController enemy = Park(WaitForEnemy(), new Vector3(0f, 8f, 0f));
         Host.Run(0.3f);
         Assert.NotNull(Host.Find("Arrow"));
 
