@@ -131,12 +131,15 @@ public static class Program
         {
             output.WriteLine($"player at {virus.transform.position}, health {virus.CurrentHealth}/{virus.MaxHealth}");
         }
-        string alive = "";
+        int alive = 0;
+        string positions = "";
         foreach (EnemyController enemy in Object.FindObjectsOfType<EnemyController>())
         {
-            if (enemy.IsAlive) alive += " " + enemy.transform.position;
+            if (!enemy.IsAlive) continue;
+            alive++;
+            positions += " " + enemy.transform.position;
         }
-        output.WriteLine($"enemies alive:{(alive.Length > 0 ? alive : " none")}");
+        output.WriteLine($"enemies alive: {alive}{(alive > 0 ? " at" + positions : "")}");
         foreach (TMP_Text text in Object.FindObjectsOfType<TMP_Text>())
         {
             if (text.text.Trim().Length > 0) output.WriteLine($"text {text.name}: {text.text.Trim().Replace("\n", " | ")}");
