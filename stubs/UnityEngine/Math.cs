@@ -185,7 +185,7 @@ namespace UnityEngine
     {
         public float x, y, z, w;
 
-        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        internal Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
@@ -391,7 +391,7 @@ namespace UnityEngine
     {
         private static System.Random random = new System.Random(12345);
 
-        public static void InitState(int seed) => random = new System.Random(seed);
+        internal static void InitState(int seed) => random = new System.Random(seed);
         private static float value => (float)random.NextDouble();
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
         public static int Range(int minInclusive, int maxExclusive) =>

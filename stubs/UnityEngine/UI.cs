@@ -181,14 +181,9 @@ namespace UnityEngine.Rendering
             valueField = value;
         }
 
-        public bool overrideState;
         public float value { get => valueField; set => valueField = Mathf.Clamp(value, min, max); }
 
-        public void Override(float x)
-        {
-            overrideState = true;
-            value = x;
-        }
+        public void Override(float x) => value = x;
     }
 }
 
