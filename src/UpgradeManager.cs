@@ -93,6 +93,7 @@ public class UpgradeManager : MonoBehaviour
         if (Instance == null)
         {
             Instance = this;
+            LoadUpgrades();
         }
         else
         {
@@ -253,7 +254,6 @@ public class UpgradeManager : MonoBehaviour
 
     private void InitializeUpgrades()
     {
-        LoadUpgrades();
         // Пересчитываем текущие значения на основе уровней
         RecalculateAllStats();
     }

@@ -239,6 +239,7 @@ public class JobTests
         Start(prefsFile: prefs);
         Assert.Equal(1, UpgradeManager.Instance.SpeedLevel);
         Assert.Equal(5.5f, UpgradeManager.Instance.CurrentSpeed);
+        Assert.Equal(speed * 1.1f, Virus.CurrentMaxSpeed, 3);
         UpgradeManager.Instance.ResetUpgrades();
         Assert.Equal(0, UpgradeManager.Instance.SpeedLevel);
     }
