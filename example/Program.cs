@@ -71,23 +71,24 @@ public static class Program
     /// <summary>Calls a method on the object's scripts, as an event wired in a scene does.</summary>
     private static void Send(string[] words, TextWriter output)
     {
-        GameObject target = Host.Find(words[1]);
+        GameObject target = Host.Find(words[1], true);
         if (target == null)
         {
             output.WriteLine($"No object named {words[1]}");
             return;
         }
-        foreach (MonoBehaviour script in Object.FindObjectsOfType<MonoBehaviour>())
+        foreach (MonoBehaviour script in target.GetComponents<MonoBehaviour>())
         {
-            MethodInfo method = script.gameObject == target
-                ? script.GetType().GetMethod(words[2], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                : null;
+            MethodInfo method = script.GetType().GetMethod(words[2], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             if (method == null) continue;
             ParameterInfo[] parameters = method.GetParameters();
-            object[] arguments = parameters.Length == 0 ? null : new[]
+            object[] arguments = new object[parameters.Length];
+            for (int i = 0; i < parameters.Length; i++)
             {
-                words.Length > 3 ? Convert.ChangeType(words[3], parameters[0].ParameterType, CultureInfo.InvariantCulture) : parameters[0].DefaultValue
-            };
+                arguments[i] = words.Length > 3 + i
+                    ? Convert.ChangeType(words[3 + i], parameters[i].ParameterType, CultureInfo.InvariantCulture)
+                    : parameters[i].DefaultValue;
+            }
             try
             {
                 method.Invoke(script, arguments);
@@ -104,10 +105,9 @@ public static class Program
     /// <summary>Sets a field or property of a component on the object, as the inspector does.</summary>
     private static void SetMember(string[] words, TextWriter output)
     {
-        GameObject target = Host.Find(words[1]);
-        foreach (Component component in Object.FindObjectsOfType<Component>())
+        GameObject target = Host.Find(words[1], true);
+        foreach (Component component in target != null ? target.GetComponents<Component>() : new Component[0])
         {
-            if (target == null || component.gameObject != target) continue;
             try
             {
                 Host.Set(component, words[2], words[3]);

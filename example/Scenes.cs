@@ -70,7 +70,7 @@ public static class Scenes
         projectile.AddComponent<VirusProjectile>();
         Host.MakePrefab(projectile);
 
-        GameObject cameraObject = Make("Main Camera");
+        GameObject cameraObject = Make("MainCamera");
         cameraObject.tag = "MainCamera";
         cameraObject.transform.position = new Vector3(0f, 0f, -10f);
         Camera camera = cameraObject.AddComponent<Camera>();

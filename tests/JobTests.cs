@@ -308,14 +308,13 @@ public class JobTests
         Assert.InRange(cameraTransform.position.x, 4.5f, 5.1f);
         Assert.Equal(-10f, cameraTransform.position.z, 1);
 
-        CameraFollow follow = Find<CameraFollow>();
         Vector3 still = cameraTransform.position;
-        follow.ShakeCameraWithDecay(0.5f, 1f);
+        Command("send MainCamera ShakeCameraWithDecay 0.5 1");
         Host.Run(0.1f);
         Assert.NotEqual(still, cameraTransform.position);
         Host.Run(1f);
 
-        Host.Set(follow, "useBounds", true);
+        Command("set MainCamera useBounds true");
         Virus.transform.position = new Vector3(30f, 0f, 0f);
         Host.Run(2f);
         Assert.Equal(10f, cameraTransform.position.x, 3);
@@ -416,6 +415,10 @@ public class JobTests
         Assert.InRange(hint.alpha, 0.35f, 0.6f);
         Host.Run(0.6f);
         Assert.Null(Host.Find("IntroHint"));
+
+        Command("send IntroHint ShowHint");
+        Host.Run(1f);
+        Assert.InRange(hint.alpha, 0.4f, 0.65f);
     }
 
     [Fact]

@@ -28,6 +28,14 @@ internal static class Play
         Host.Step();
     }
 
+    /// <summary>Runs typed commands as the example reads them and returns what it answers.</summary>
+    public static string Command(string lines)
+    {
+        StringWriter output = new StringWriter();
+        Program.Run(new StringReader(lines), output);
+        return output.ToString();
+    }
+
     public static void Click(string name) => Assert.True(Host.Pointer(name, "click"), name + " not found");
     public static bool Logged(string text) => Host.Log.Any(line => line.Contains(text));
     public static int LogCount(string text) => Host.Log.Count(line => line.Contains(text));

@@ -149,6 +149,8 @@ namespace UnityEngine
             return default;
         }
 
+        public T[] GetComponents<T>() => components.FindAll(c => c is T && !c.destroyed).ConvertAll(c => (T)(object)c).ToArray();
+
         internal Component GetComponent(Type type) => components.Find(c => type.IsInstanceOfType(c) && !c.destroyed);
 
         public T GetComponentInChildren<T>()
