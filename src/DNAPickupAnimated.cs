@@ -40,6 +40,7 @@ public class DNAPickupAnimated : MonoBehaviour
     private Vector3 startPosition;
     private Vector3 startScale;
     private float randomOffset;
+    private float lastWobble;
     private bool isAttracted;
     private Transform playerTransform;
     private bool isCollected;
@@ -50,6 +51,11 @@ public class DNAPickupAnimated : MonoBehaviour
         startScale = transform.localScale;
         // A random phase in [0, 2π) keeps pickups spawned together from bobbing in sync.
         randomOffset = Random.Range(0f, Mathf.PI * 2f);
+        
+        if (spriteRenderer == null)
+        {
+            spriteRenderer = GetComponent<SpriteRenderer>();
+        }
         
         if (spriteRenderer != null && dnaColors.Length > 0)
         {
@@ -70,12 +76,9 @@ public class DNAPickupAnimated : MonoBehaviour
         }
         
         float randomScale = Random.Range(0.8f, 1.2f);
-        transform.localScale = startScale * randomScale;
-        
-        if (spriteRenderer == null)
-        {
-            spriteRenderer = GetComponent<SpriteRenderer>();
-        }
+        // The bobble scales around startScale, so the random size is kept in it.
+        startScale *= randomScale;
+        transform.localScale = startScale;
         
         if (glowParticles != null)
         {
@@ -121,9 +124,10 @@ public class DNAPickupAnimated : MonoBehaviour
     {
         transform.Rotate(0f, 0f, rotationSpeed * Time.deltaTime);
         
-        // The absolute z angle swings by ±5 degrees.
+        // The z angle swings by ±5 degrees around the spin: each frame turns by the wobble's change.
         float wobble = Mathf.Sin((Time.time + randomOffset) * floatSpeed * 1.5f) * 5f;
-        transform.rotation = Quaternion.Euler(0f, 0f, wobble);
+        transform.Rotate(0f, 0f, wobble - lastWobble);
+        lastWobble = wobble;
     }
     
     private void BobbleAnimation()

@@ -234,9 +234,9 @@ public class GameManager : MonoBehaviour
 
         float timer = 0f;
         Vector3 originalScale = player.transform.localScale;
-        // Target scale multiplies the current scale, while ApplyPhaseChanges uses an absolute
-        // scale; e.g. current 1.5 and next multiplier 2 tweens toward 3, then snaps to 2.
-        Vector3 targetScale = originalScale * phases[currentPhaseIndex + 1].sizeMultiplier;
+        // The tween ends at the absolute scale that ApplyPhaseChanges then sets; e.g. current 1.5
+        // and next multiplier 2 tweens toward 2.
+        Vector3 targetScale = Vector3.one * phases[currentPhaseIndex + 1].sizeMultiplier;
 
         while (timer < phaseTransitionDuration)
         {
@@ -264,8 +264,7 @@ public class GameManager : MonoBehaviour
         // CheckForPhaseTransition only starts this when a next phase exists.
         currentPhaseIndex = Mathf.Min(currentPhaseIndex + 1, phases.Count - 1);
         // ApplyPhaseChanges resets currentDNA to 0 and sets the scale to Vector3.one *
-        // sizeMultiplier, so the tweened scale is replaced by an absolute value rather than
-        // compounded.
+        // sizeMultiplier, the scale the tween ended at.
         ApplyPhaseChanges();
 
         yield return new WaitForSeconds(1f);

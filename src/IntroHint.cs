@@ -93,13 +93,13 @@ public class IntroHint : MonoBehaviour
     {
         float elapsed = 0;
         
-        // FadeOut always starts from alpha 1 rather than the current alpha, so hiding mid fade-in
-        // makes the hint jump to fully visible.
+        // FadeOut starts from the current alpha, so hiding mid fade-in fades out from there.
+        float startAlpha = canvasGroup.alpha;
         while (elapsed < fadeOutDuration)
         {
             elapsed += Time.deltaTime;
             // Плавное убывание альфа-канала от 1 до 0
-            canvasGroup.alpha = 1f - Mathf.Clamp01(elapsed / fadeOutDuration);
+            canvasGroup.alpha = startAlpha * (1f - Mathf.Clamp01(elapsed / fadeOutDuration));
             yield return null;
         }
         

@@ -97,8 +97,8 @@ public class VirusProjectile : MonoBehaviour
     
     private void OnCollisionEnter2D(Collision2D other)
     {
-        // Hits on the shooter and on other projectiles are ignored.
-        if (other.gameObject == owner.gameObject)
+        // Hits on the shooter and on other projectiles are ignored; the shooter may be gone.
+        if (owner != null && other.gameObject == owner.gameObject)
             return;
         
         if (other.gameObject.CompareTag("Projectile"))
