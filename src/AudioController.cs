@@ -13,6 +13,7 @@ public class AudioController : MonoBehaviour
     [SerializeField] private AudioSource sfxSource;
     [SerializeField] private float musicFadeDuration = 1.5f;
     [SerializeField] private float sfxVolume = 1.0f;
+    [SerializeField] private float musicVolume = 1.0f;
 
     private AudioClip currentMusic;
     private Coroutine currentFadeCoroutine;
@@ -51,7 +52,7 @@ public class AudioController : MonoBehaviour
         }
 
         // Начальные громкости
-        musicSource.volume = 1f;
+        musicSource.volume = 0f;
         sfxSource.volume = sfxVolume;
     }
 
@@ -129,8 +130,9 @@ public class AudioController : MonoBehaviour
 
     public void SetMusicVolume(float volume)
     {
-        // A running fade keeps writing the volume every frame.
-        musicSource.volume = Mathf.Clamp01(volume);
+        // A running fade keeps writing the volume every frame, and a fade-in ends at this value.
+        musicVolume = Mathf.Clamp01(volume);
+        musicSource.volume = musicVolume;
     }
 
     public void SetSFXVolume(float volume)
@@ -144,8 +146,9 @@ public class AudioController : MonoBehaviour
 
     /// <summary>
     /// Fade-out lowers the volume by startVolume per musicFadeDuration, so it lasts about
-    /// musicFadeDuration. Fade-in raises it by 1 per musicFadeDuration. With startVolume 0.6 and a
-    /// duration of 1.5, fade-out runs at 0.4/s for 1.5 s and fade-in at about 0.67/s for 0.9 s.
+    /// musicFadeDuration. Fade-in raises it by 1 per musicFadeDuration up to musicVolume. With
+    /// startVolume 0.6, musicVolume 0.6 and a duration of 1.5, fade-out runs at 0.4/s for 1.5 s and
+    /// fade-in at about 0.67/s for 0.9 s.
     /// </summary>
     private System.Collections.IEnumerator FadeMusic(AudioClip newClip)
     {
@@ -164,14 +167,14 @@ public class AudioController : MonoBehaviour
         musicSource.Play();
 
         // Нарастание новой музыки
-        while (musicSource.volume < startVolume)
+        while (musicSource.volume < musicVolume)
         {
             musicSource.volume += Time.deltaTime / musicFadeDuration;
             yield return null;
         }
 
-        // The last step can overshoot, so the volume is snapped back to exactly startVolume.
-        musicSource.volume = startVolume;
+        // The last step can overshoot, so the volume is snapped back to exactly musicVolume.
+        musicSource.volume = musicVolume;
     }
 
     private System.Collections.IEnumerator FadeOutMusic()

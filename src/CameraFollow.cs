@@ -102,6 +102,7 @@ public class CameraFollow : MonoBehaviour
 
     /// <summary>
     /// Magnitude falls as (1 - progress) squared, so at half the duration it is magnitude * 0.25.
+    /// LateUpdate counts shakeTimer down, once a frame.
     /// </summary>
     private System.Collections.IEnumerator ShakeWithDecay(float duration, float magnitude)
     {
@@ -109,7 +110,6 @@ public class CameraFollow : MonoBehaviour
         {
             float progress = 1f - (shakeTimer / duration);
             shakeMagnitude = magnitude * (1 - progress) * (1 - progress); // Квадратичное затухание
-            shakeTimer -= Time.deltaTime;
             
             yield return null;
         }

@@ -233,6 +233,15 @@ public class EnemyIndicator : MonoBehaviour
         minDistanceToShow = distance;
     }
 
+    /// <summary>
+    /// Sets the arrow object and its distance label, as the inspector does for a scene indicator.
+    /// </summary>
+    public void SetIndicatorParts(GameObject indicator, TMP_Text text)
+    {
+        indicatorObject = indicator;
+        distanceText = text;
+    }
+
     public void SetIndicatorActive(bool active)
     {
         if (indicatorObject != null)

@@ -28,7 +28,11 @@ public class EnemyIndicatorSetup : MonoBehaviour
         GameObject indicatorRoot = new GameObject("EnemyIndicator");
 
         // Добавляем спрайт-рендерер для стрелки
-        SpriteRenderer spriteRenderer = indicatorRoot.AddComponent<SpriteRenderer>();
+        // The arrow is a child, since the indicator script hides and shows it and has to keep
+        // running on the root.
+        GameObject arrow = new GameObject("Arrow");
+        arrow.transform.SetParent(indicatorRoot.transform);
+        SpriteRenderer spriteRenderer = arrow.AddComponent<SpriteRenderer>();
 
         // Создаем простую стрелку программно
         spriteRenderer.sprite = CreateArrowSprite();
@@ -36,7 +40,7 @@ public class EnemyIndicatorSetup : MonoBehaviour
         spriteRenderer.sortingOrder = 100;
 
         // Добавляем скрипт индикатора
-        indicatorRoot.AddComponent<EnemyIndicator>();
+        EnemyIndicator script = indicatorRoot.AddComponent<EnemyIndicator>();
 
         // Настраиваем размер
         indicatorRoot.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
@@ -56,6 +60,7 @@ public class EnemyIndicatorSetup : MonoBehaviour
         textMesh.alignment = TextAlignmentOptions.Center;
         textMesh.fontStyle = FontStyles.Bold;
         textObj.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
+        script.SetIndicatorParts(arrow, textMesh);
 
         // Only a scene object is made here; prefabPath is not used by this method.
         Debug.Log("Префаб индикатора создан! Теперь нужно сохранить его как префаб.");
@@ -91,9 +96,10 @@ public class EnemyIndicatorSetup : MonoBehaviour
                 // Верхняя часть стрелки
                 if (y >= 0 && y < height / 3)
                 {
-                    // Row 0 is the bottom of the texture, so the triangle is widest at y = 0
-                    // (about 17 pixels each side) and narrows to a point near y = 21.
-                    float arrowWidth = (height / 3f - y) * 0.8f;
+                    // y counts rows down from the top of the texture (see the pixel index below), so
+                    // the point is at the top edge and the head widens to about 17 pixels each side
+                    // at y = 21.
+                    float arrowWidth = y * 0.8f;
                     if (Mathf.Abs(centerX) <= arrowWidth)
                     {
                         isArrow = true;
@@ -102,7 +108,7 @@ public class EnemyIndicatorSetup : MonoBehaviour
                 // Нижняя часть стрелки (ствол)
                 else if (y >= height / 3 && y < height * 0.7f)
                 {
-                    // Constant half-width of about 10.7 pixels from row 21 up to row 44.
+                    // Constant half-width of about 10.7 pixels from y = 21 down to y = 44.
                     float trunkWidth = (height / 3f) * 0.5f;
                     if (Mathf.Abs(centerX) <= trunkWidth)
                     {
@@ -112,7 +118,7 @@ public class EnemyIndicatorSetup : MonoBehaviour
                 // Основание
                 else if (y >= height * 0.7f)
                 {
-                    // Thin top section with half-width about 5.3 pixels from row 45 to the edge.
+                    // Thin bottom section with half-width about 5.3 pixels from y = 45 to the edge.
                     float baseWidth = (height / 3f) * 0.25f;
                     if (Mathf.Abs(centerX) <= baseWidth)
                     {
@@ -122,7 +128,8 @@ public class EnemyIndicatorSetup : MonoBehaviour
 
                 if (isArrow)
                 {
-                    pixels[y * width + x] = Color.white;
+                    // Row 0 of the pixels is the bottom of the texture, so y is counted from the top.
+                    pixels[(height - 1 - y) * width + x] = Color.white;
                 }
             }
         }
@@ -141,7 +148,9 @@ public class EnemyIndicatorSetup : MonoBehaviour
         GameObject indicator = new GameObject("Test_EnemyIndicator");
         indicator.transform.position = Vector3.zero;
 
-        SpriteRenderer spriteRenderer = indicator.AddComponent<SpriteRenderer>();
+        GameObject arrow = new GameObject("Arrow");
+        arrow.transform.SetParent(indicator.transform);
+        SpriteRenderer spriteRenderer = arrow.AddComponent<SpriteRenderer>();
         spriteRenderer.sprite = CreateArrowSprite();
         spriteRenderer.color = Color.red;
         spriteRenderer.sortingOrder = 100;
@@ -165,6 +174,7 @@ public class EnemyIndicatorSetup : MonoBehaviour
         textObj.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
 
         // Настройка
+        script.SetIndicatorParts(arrow, textMesh);
         script.SetMinEnemiesThreshold(3);
 
         Debug.Log("Тестовый индикатор создан! Перетащите его в GameManager или на сцену.");

@@ -251,8 +251,8 @@ public class EnemySpawner : MonoBehaviour
         }
 
         Renderer renderer = effect.GetComponent<Renderer>();
-        // A new material per effect, destroyed along with nothing else; its alpha fades from 1 to
-        // 0 over 0.5 s while scale grows from 0.5 to 2.
+        // A new material per effect, destroyed with the effect at the end; its alpha fades from 1
+        // to 0 over 0.5 s while scale grows from 0.5 to 2.
         Material mat = new Material(Shader.Find("Sprites/Default"));
         mat.color = new Color(1, 0, 0, 1);
         renderer.material = mat;
@@ -279,6 +279,7 @@ public class EnemySpawner : MonoBehaviour
             spawnEffects.Remove(effect);
             Destroy(effect);
         }
+        Destroy(mat);
     }
 
     private void OnEnemyDeath(EnemyController enemy)
@@ -318,10 +319,18 @@ public class EnemySpawner : MonoBehaviour
     {
         if (!isSpawning && currentWaveIndex < waves.Length)
         {
-            // Runs one wave outside the main loop without setting isSpawning or moving
-            // currentWaveIndex, so calling it again repeats the same wave.
-            StartCoroutine(StartWave(waves[currentWaveIndex]));
+            // Runs one wave outside the main loop; isSpawning turns further calls away until it
+            // ends, and the next call runs the next wave.
+            StartCoroutine(RunNextWave());
         }
+    }
+
+    private IEnumerator RunNextWave()
+    {
+        isSpawning = true;
+        yield return StartCoroutine(StartWave(waves[currentWaveIndex]));
+        currentWaveIndex++;
+        isSpawning = false;
     }
 
     public void StopSpawning()
@@ -336,6 +345,7 @@ public class EnemySpawner : MonoBehaviour
         {
             if (spawnEffects[i] != null)
             {
+                Destroy(spawnEffects[i].GetComponent<Renderer>().material);
                 Destroy(spawnEffects[i]);
             }
         }

@@ -411,11 +411,11 @@ public class PauseManager : MonoBehaviour
         // values rather than jumping.
         float startFocalLength = dofAvailable && depthOfField != null ?
             depthOfField.focalLength.value : normalFocalLength;
-        float targetFocalLength = pause ? blurredFocalLength : normalFocalLength;
+        float targetFocalLength = pause ? blurredFocalLength : savedFocalLength;
 
         float startAperture = dofAvailable && depthOfField != null ?
             depthOfField.aperture.value : normalAperture;
-        float targetAperture = pause ? blurredAperture : normalAperture;
+        float targetAperture = pause ? blurredAperture : savedAperture;
 
         Vector3 startScale = pauseContainer != null ?
             pauseContainer.localScale : Vector3.one;
@@ -800,10 +800,14 @@ public class PauseManager : MonoBehaviour
     #region Очистка
     /// <summary>
     /// Unfreezes time and resets the fixed step and DOF so a destroyed manager never leaves the
-    /// game paused or the profile blurred.
+    /// game paused or the profile blurred. A duplicate destroyed in Awake saved nothing and leaves
+    /// them alone.
     /// </summary>
     void OnDestroy()
     {
+        if (Instance != this && Instance != null)
+            return;
+
         // Восстанавливаем состояние при уничтожении
         Time.timeScale = 1f;
         Time.fixedDeltaTime = originalFixedDeltaTime;

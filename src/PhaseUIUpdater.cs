@@ -25,6 +25,7 @@ public class PhaseUIUpdater : MonoBehaviour
     private Vector3 phaseIndicatorOriginalScale;
     private Vector3 phaseNameTextOriginalPosition;
     private bool isTransitioning = false;
+    private Coroutine phaseNameCoroutine;
     
     void Start()
     {
@@ -131,8 +132,13 @@ public class PhaseUIUpdater : MonoBehaviour
     {
         if (phaseNameText != null)
         {
-            // Start phase name transition effect
-            StartCoroutine(PhaseNameTransition(newPhase.phaseName, newPhase.accentColor));
+            // Start phase name transition effect; a running one is stopped first, so that only one
+            // coroutine moves the text
+            if (phaseNameCoroutine != null)
+            {
+                StopCoroutine(phaseNameCoroutine);
+            }
+            phaseNameCoroutine = StartCoroutine(PhaseNameTransition(newPhase.phaseName, newPhase.accentColor));
         }
         
         if (dnaProgressMaterial != null && phaseGlowColors != null && phaseGlowColors.Length > 0)
@@ -150,10 +156,11 @@ public class PhaseUIUpdater : MonoBehaviour
             
         isTransitioning = true;
         
-        // Store original values
-        Vector3 originalScale = phaseNameText.transform.localScale;
+        // Store original values; scale and position are the resting ones, not those of a stopped
+        // transition
+        Vector3 originalScale = Vector3.one;
         Color originalColor = phaseNameText.color;
-        Vector3 originalPosition = phaseNameText.transform.localPosition;
+        Vector3 originalPosition = phaseNameTextOriginalPosition;
         
         // Phase 1: Fade out current text with glow
         float duration = 1.2f;
@@ -245,8 +252,6 @@ public class PhaseUIUpdater : MonoBehaviour
         // Ensure everything is in final state
         phaseNameText.transform.localScale = originalScale;
         phaseNameText.transform.localPosition = originalPosition;
-        // If a second phase change starts an overlapping coroutine, whichever finishes first
-        // clears isTransitioning while the other is still animating.
         phaseNameText.alpha = 1f;
         phaseNameText.color = accentColor;
         
@@ -261,6 +266,12 @@ public class PhaseUIUpdater : MonoBehaviour
             // Skipped if the manager has already been destroyed, since there is nothing left to
             // unsubscribe from.
             GameManager.Instance.OnPhaseChanged -= OnPhaseChanged;
+        }
+
+        // The material cloned in Start belongs to this object
+        if (dnaProgressMaterial != null)
+        {
+            Destroy(dnaProgressMaterial);
         }
     }
 }

@@ -784,8 +784,11 @@ public class UpgradeManager : MonoBehaviour
         damageLevel = 0;
         speedLevel = 0;
         cooldownLevel = 0;
-        // Stats are recalculated after the levels are zeroed so the current values match level 0.
+        // Stats are recalculated after the levels are zeroed so the current values match level 0,
+        // and the virus gets the level 0 multipliers.
         RecalculateAllStats();
+        ApplySpeedUpgrade();
+        ApplyCooldownUpgrade();
         UpdateUI();
     }
     

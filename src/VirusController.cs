@@ -53,8 +53,8 @@ public class VirusController : MonoBehaviour
     private float targetRotationAngle;
     private Vector2 attackDirection;
     /// <summary>
-    /// Number of projectiles currently alive. It goes up on each spawn and back down through
-    /// ProjectileDestroyed when a VirusProjectile is destroyed.
+    /// Number of projectiles currently alive. It goes up on each VirusProjectile spawned and back
+    /// down through ProjectileDestroyed when it is destroyed.
     /// </summary>
     private int currentProjectiles = 0;
     private Color phaseColor;
@@ -224,14 +224,14 @@ public class VirusController : MonoBehaviour
         float currentAngle = virusSprite != null ? 
             virusSprite.eulerAngles.z : transform.eulerAngles.z;
         
-        // SmoothDampAngle handles wrap-around at 360 degrees. It uses a 0.1 s smooth time, and
-        // rotationLerpSpeed is passed as its maximum speed.
+        // SmoothDampAngle handles wrap-around at 360 degrees. Its smooth time is
+        // 1 / rotationLerpSpeed, 0.1 s with the default, and its speed is not capped.
         float newAngle = Mathf.SmoothDampAngle(
             currentAngle, 
             targetRotationAngle, 
             ref currentRotationVelocity, 
-            0.1f, 
-            rotationLerpSpeed);
+            1f / rotationLerpSpeed, 
+            Mathf.Infinity);
         
         if (virusSprite != null)
         {
@@ -308,12 +308,12 @@ public class VirusController : MonoBehaviour
                 attackPoint.position, 
                 Quaternion.identity);
             
-            // Counted only when a projectile is actually spawned.
-            currentProjectiles++;
-            
             VirusProjectile projectileScript = projectile.GetComponent<VirusProjectile>();
             if (projectileScript != null)
             {
+                // Counted only for a VirusProjectile, the one that reports its end through
+                // ProjectileDestroyed.
+                currentProjectiles++;
                 projectileScript.Initialize(attackDirection, projectileSpeed, attackRange, this);
             }
             else

@@ -36,7 +36,7 @@ public class JobTests
         Rigidbody2D body = Virus.GetComponent<Rigidbody2D>();
         Assert.True(Virus.transform.position.x > 2f);
         Assert.InRange(body.velocity.magnitude, 2.5f, Virus.CurrentMaxSpeed + 0.01f);
-        Assert.InRange(Host.Find("Sprite").transform.eulerAngles.z, 300f, 355f);
+        Assert.InRange(Host.Find("Sprite").transform.eulerAngles.z, 265f, 275f);
         Assert.Null(Host.Find("AimIndicator"));
 
         Host.KeyUp(KeyCode.RightArrow);
@@ -64,6 +64,19 @@ public class JobTests
         Host.KeyUp(KeyCode.Space);
         Host.Run(2.5f);
         Assert.Empty(Object.FindObjectsOfType<VirusProjectile>());
+
+        GameObject plain = new GameObject("PlainProjectile");
+        plain.AddComponent<Rigidbody2D>();
+        Host.MakePrefab(plain);
+        Host.Set(Virus, "attackProjectile", plain);
+        Host.KeyDown(KeyCode.Space);
+        System.Collections.Generic.HashSet<Rigidbody2D> plainFired = new System.Collections.Generic.HashSet<Rigidbody2D>();
+        for (int i = 0; i < 180; i++)
+        {
+            Host.Step();
+            plainFired.UnionWith(Object.FindObjectsOfType<Rigidbody2D>().Where(b => b.name == "PlainProjectile(Clone)"));
+        }
+        Assert.Equal(6, plainFired.Count);
     }
 
     [Fact]
@@ -79,6 +92,21 @@ public class JobTests
         Assert.Equal(0, Game.CurrentDNA);
         Host.Run(1.6f);
         Assert.Equal(10, Game.CurrentDNA);
+
+        Host.Set(Virus, "isInvulnerable", true);
+        Host.Find("Phase1Spawner").SetActive(false);
+        EnemySpawner manual = Host.Find("Phase2Spawner", true).GetComponent<EnemySpawner>();
+        Host.Set(manual, "autoStart", false);
+        manual.gameObject.SetActive(true);
+        manual.StartNextWave();
+        manual.StartNextWave();
+        Host.Run(7f);
+        Assert.Equal(3, Alive.Length);
+        Click("KillAllEnemies");
+        Host.Run(2.1f);
+        manual.StartNextWave();
+        Host.Run(7f);
+        Assert.Empty(Object.FindObjectsOfType<EnemyController>());
     }
 
     [Fact]
@@ -242,6 +270,7 @@ public class JobTests
         Assert.Equal(speed * 1.1f, Virus.CurrentMaxSpeed, 3);
         UpgradeManager.Instance.ResetUpgrades();
         Assert.Equal(0, UpgradeManager.Instance.SpeedLevel);
+        Assert.Equal(speed, Virus.CurrentMaxSpeed, 3);
     }
 
     [Fact]
@@ -266,7 +295,10 @@ public class JobTests
         Assert.Null(Host.Find("PausePanel"));
 
         PauseManager.Instance.SetPauseImmediate(true);
+        new GameObject("SecondPauseManager").AddComponent<PauseManager>();
+        Host.Step();
         Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(0.02f, Time.fixedDeltaTime);
         Click("Resume");
         Host.Run(0.6f);
         Assert.Equal(1f, Time.timeScale);
@@ -309,9 +341,17 @@ public class JobTests
         Assert.Equal(-10f, cameraTransform.position.z, 1);
 
         Vector3 still = cameraTransform.position;
-        Command("send MainCamera ShakeCameraWithDecay 0.5 1");
+        Command("send MainCamera ShakeCameraWithDecay 1 10");
         Host.Run(0.1f);
         Assert.NotEqual(still, cameraTransform.position);
+        Host.Run(0.55f);
+        float shake = 0f;
+        for (int i = 0; i < 9; i++)
+        {
+            Host.Step();
+            shake = Mathf.Max(shake, Mathf.Abs(cameraTransform.position.z + 10f));
+        }
+        Assert.True(shake > 0.15f);
         Host.Run(1f);
 
         Command("set MainCamera useBounds true");
@@ -339,8 +379,12 @@ public class JobTests
         setup.CreateIndicatorPrefab();
         setup.CreateTestIndicator();
         Assert.Equal(3, Object.FindObjectsOfType<EnemyIndicator>().Length);
-        Assert.NotNull(Host.Find("Test_EnemyIndicator").GetComponent<SpriteRenderer>().sprite);
-        Assert.Equal("0м", Host.Find("Test_EnemyIndicator").GetComponentInChildren<TextMeshPro>().text);
+        Texture2D texture = Host.Find("Test_EnemyIndicator").GetComponentInChildren<SpriteRenderer>().sprite.texture;
+        Assert.Equal(Color.white, texture.GetPixel(16, 43));
+        Assert.Equal(Color.clear, texture.GetPixel(16, 0));
+        Host.Run(0.5f);
+        Assert.Equal(2, Object.FindObjectsOfType<SpriteRenderer>().Count(r => r.name == "Arrow"));
+        Assert.Equal("8м", Host.Find("Test_EnemyIndicator").GetComponentInChildren<TextMeshPro>().text);
     }
 
     [Fact]
@@ -397,9 +441,16 @@ public class JobTests
         WaitForEnemy();
         Click("KillAllEnemies");
         Assert.Empty(Alive);
+        Host.Set(Game, "phaseTransitionDuration", 0f);
+        Host.Set(Game, "panelFadeDuration", 0f);
         Click("NextPhase");
-        Host.Run(4f);
+        Host.Run(1.1f);
         Assert.Equal(1, Game.CurrentPhaseIndex);
+        Click("NextPhase");
+        Host.Run(3f);
+        Assert.Equal(2, Game.CurrentPhaseIndex);
+        Assert.Equal(Vector3.zero, Host.Find("PhaseName").transform.localPosition);
+        Assert.InRange(Host.Find("PhaseName").transform.localScale.x, 1f, 1.05f);
     }
 
     [Fact]
@@ -475,6 +526,11 @@ public class JobTests
         AudioController.Instance.PlayPhaseMusic(music.clip);
         Host.Step();
         Assert.Equal(1f, music.volume);
+        AudioController.Instance.PlayPhaseMusic(AudioClip.Create("Музыка 2", 44100, 1, 44100, false));
+        Host.Run(0.5f);
+        AudioController.Instance.PlayPhaseMusic(music.clip);
+        Host.Run(3f);
+        Assert.Equal(1f, music.volume);
 
         AudioClip clip = AudioClip.Create("Звук", 22050, 1, 44100, false);
         AudioController.Instance.PlaySFX(clip);
@@ -490,5 +546,9 @@ public class JobTests
         Host.Run(1.6f);
         Assert.False(AudioController.Instance.IsMusicPlaying);
         Assert.Equal(0f, music.volume);
+        AudioController.Instance.PlayPhaseMusic(music.clip);
+        Host.Run(1f);
+        Assert.True(AudioController.Instance.IsMusicPlaying);
+        Assert.Equal(0.4f, music.volume);
     }
 }

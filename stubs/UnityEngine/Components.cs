@@ -111,17 +111,21 @@ namespace UnityEngine
     public class Texture2D : Object
     {
         private Color[] pixels;
+        private readonly int width;
 
-        public Texture2D(int width, int height) { pixels = new Color[width * height]; }
+        public Texture2D(int width, int height) { this.width = width; pixels = new Color[width * height]; }
 
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
+        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
     }
 
     public class Sprite : Object
     {
+        public Texture2D texture { get; private set; }
+
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { name = texture.name };
+            new Sprite { name = texture.name, texture = texture };
     }
 
     public class Light : Behaviour
