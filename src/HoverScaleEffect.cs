@@ -50,17 +50,19 @@ public class HoverScaleEffect : MonoBehaviour, IPointerEnterHandler, IPointerExi
         animationCoroutine = StartCoroutine(AnimateScale(startScale));
     }
 
-    /// ### Alt: SetTargetScale
+    /// <summary>
     /// Метод для установки целевого масштаба
-    /// - newScale: новый целевой масштаб
+    /// </summary>
+    /// <param name="newScale">новый целевой масштаб</param>
     public void SetTargetScale(float newScale)
     {
         targetScale = newScale;
         targetScaleVector = Vector3.one * targetScale;
     }
     
-    /// ### Alt: ResetToOriginalScale
+    /// <summary>
     /// Метод для мгновенного сброса масштаба на исходный размер
+    /// </summary>
     public void ResetToOriginalScale()
     {
         StopAnyAnimation();

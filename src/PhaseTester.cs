@@ -41,9 +41,7 @@ public class PhaseTester : MonoBehaviour
         
     }
     
-    #region
     /// <summary>
-    /// # Начало метода UpdateDebugInfo()
     /// ## Описание
     /// Обновление отладочной информации о текущей фазе и системных компонентах.
     /// ## Логика работы
@@ -67,7 +65,6 @@ public class PhaseTester : MonoBehaviour
     /// - Если BackgroundController.Instance равен null, отображает "Не найден"
     /// - Если AudioController.Instance равен null, отображает "Не найден"
     /// </summary>
-    #endregion
     void UpdateDebugInfo()
     {
         // Both checks run before any text is built, so the panel keeps its last text rather than
