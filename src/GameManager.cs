@@ -459,7 +459,7 @@ public class GameManager : MonoBehaviour
             {
                 // dnaForNextPhase must be non-zero outside the final phase; at 0 the float
                 // division gives infinity or NaN.
-                float progress = (float)currentDNA / (float)CurrentPhase.dnaForNextPhase;
+                float progress = (float)currentDNA / CurrentPhase.dnaForNextPhase;
                 dnaProgressSlider.value = Mathf.Clamp01(progress);
             }
         }
@@ -514,7 +514,7 @@ public class GameManager : MonoBehaviour
     {
         if (dnaProgressSlider != null && !IsInFinalPhase)
         {
-            float progress = (float)currentDNA / (float)CurrentPhase.dnaForNextPhase;
+            float progress = (float)currentDNA / CurrentPhase.dnaForNextPhase;
             dnaProgressSlider.value = Mathf.Clamp01(progress);
         }
     }
@@ -578,7 +578,7 @@ public class GameManager : MonoBehaviour
     {
         if (IsInFinalPhase) return 1f;
         // Unlike the UI, this value is not clamped and can exceed 1 before a transition completes.
-        return (float)currentDNA / (float)CurrentPhase.dnaForNextPhase;
+        return (float)currentDNA / CurrentPhase.dnaForNextPhase;
     }
 
     public void OnPlayerHealthChanged(float currentHealth, float maxHealth)

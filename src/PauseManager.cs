@@ -479,13 +479,12 @@ public class PauseManager : MonoBehaviour
         // 2. Финальное состояние
 
         // Финальное время игры
-        float finalTimeScale = targetTimeScale;
-        Time.timeScale = finalTimeScale;
+        Time.timeScale = targetTimeScale;
 
         // Устанавливаем Fixed Delta Time для физики
-        if (finalTimeScale > 0.001f)
+        if (targetTimeScale > 0.001f)
         {
-            Time.fixedDeltaTime = originalFixedDeltaTime * finalTimeScale;
+            Time.fixedDeltaTime = originalFixedDeltaTime * targetTimeScale;
         }
         else
         {

@@ -98,10 +98,7 @@ public class PhaseUIUpdater : MonoBehaviour
                 // Create a pulsing glow effect by changing the alpha of the text
                 float alphaValue = 0.3f + pulseValue * 0.4f; // Vary between 0.3 and 0.7 alpha
                 
-                Color currentColor = phaseNameText.color;
                 Color accentColor = GameManager.Instance.CurrentPhase.accentColor;
-                // glowColor is built but not used afterwards.
-                Color glowColor = new Color(currentColor.r, currentColor.g, currentColor.b, alphaValue);
                 
                 // Blend between accent color and a glow color based on DNA progress
                 float progress = GameManager.Instance.GetProgressPercentage();
