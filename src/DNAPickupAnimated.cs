@@ -111,8 +111,8 @@ public class DNAPickupAnimated : MonoBehaviour
     {
         // With floatHeight 0.5, y stays within ±0.5 of the start and x within ±0.15, moving at 0.7
         // of floatSpeed.
-        float yOffset = startPosition.y + Mathf.Sin((Time.time + randomOffset) * floatSpeed) * floatHeight;
-        Vector3 newPosition = new Vector3(transform.position.x, yOffset, transform.position.z);
+        float newY = startPosition.y + Mathf.Sin((Time.time + randomOffset) * floatSpeed) * floatHeight;
+        Vector3 newPosition = new Vector3(transform.position.x, newY, transform.position.z);
         
         float xOffset = Mathf.Sin((Time.time + randomOffset) * floatSpeed * 0.7f) * floatHeight * 0.3f;
         newPosition.x = startPosition.x + xOffset;

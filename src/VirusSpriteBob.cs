@@ -21,8 +21,8 @@ public class VirusSpriteBob : MonoBehaviour
     
     private void Update()
     {
-        float newY = Mathf.Sin((Time.time + randomOffset) * bobSpeed) * bobAmount;
-        transform.localPosition = startPosition + new Vector3(0, newY, 0);
+        float yOffset = Mathf.Sin((Time.time + randomOffset) * bobSpeed) * bobAmount;
+        transform.localPosition = startPosition + new Vector3(0, yOffset, 0);
         
         float rotationZ = Mathf.Sin(Time.time * bobSpeed * 0.7f) * rotationWobble;
         transform.localRotation = Quaternion.Euler(0, 0, rotationZ);
